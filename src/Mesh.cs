@@ -381,13 +381,6 @@ namespace Lorvetro
             // 1280 and 720.
             uniforms.timeAmpRtwRth = new Vector4(0.0f, 0.0f, 1280.0f, 720.0f);
 
-            Random rng = new Random();
-            // About one call in a hundred returns without drawing.
-            if (rng.NextDouble() < 0.01)
-            {
-                return;
-            }
-            
             Draw(ref device, effect, technique, tex, uniforms);
         }
 

@@ -17,17 +17,15 @@ namespace SlimDX.Windows
     {
         /// <summary>
         /// Shows the form and calls mainLoop again and again, pumping events between calls, until
-        /// the form is closed.
+        /// the form is closed (and so disposed), also by Application.Exit.
         /// </summary>
         public static void Run(Form form, MainLoop mainLoop)
         {
-            bool open = true;
-            form.FormClosed += delegate { open = false; };
             form.Show();
-            while (open)
+            while (!form.IsDisposed)
             {
                 Application.DoEvents();
-                if (open)
+                if (!form.IsDisposed)
                     mainLoop();
             }
         }
