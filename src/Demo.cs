@@ -30,14 +30,14 @@ namespace Lorvetro
         {
             this.fileName = fileName;
             this.audio = new Audio(fileName);
-            // device is still null at this point, so Engine gets no sync client.
+            this.device = new Device("data/sync", this.audio);
             this.engine = new Engine( this.audio, this.device );
         }
 
         public Boolean setup()
         {
             // User setuppering goes here
-            Boolean success = true;
+            Boolean success = device.server_connect(HOST, PORT);
             return success;
         }
 

@@ -256,12 +256,16 @@ namespace Lorvetro
 
         public void render(Audio a)
         {
+            // The music starts on the first frame only, so that a pause from the editor holds.
+            bool started = false;
             MessagePump.Run(form, delegate()
             {
-                if (!a.IsPlaying)
+                if (!started)
                 {
                     a.play();
+                    started = true;
                 }
+                sync.update((int)a.bass_get_row());
 
                 double t = audio.bass_get_time();
                 // First pass renders into the offscreen texture at 3 rows per second, which the

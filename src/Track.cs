@@ -85,8 +85,7 @@ namespace Lorvetro
         }
 
         /// <summary>
-        /// Inserts in sorted position; an existing key on the same row is not replaced, so that row
-        /// then holds two keys.
+        /// Inserts in sorted position; an existing key on the same row is replaced.
         /// </summary>
         public void sync_set_key(Key k)
         {
@@ -94,6 +93,8 @@ namespace Lorvetro
 
             if (idx < 0)
                 idx = -idx - 1;
+            else
+                keys.RemoveAt(idx);
             
             keys.Insert(idx, k);
         }

@@ -83,15 +83,19 @@ namespace Un4seen.Bass
                 error = BASSError.BASS_ERROR_FILEFORM;
                 return 0;
             }
-            streams[++lastHandle] = s;
             error = BASSError.BASS_OK;
-            return lastHandle;
+            lock (streams)
+            {
+                streams[++lastHandle] = s;
+                return lastHandle;
+            }
         }
 
         static Stream Find(int handle)
         {
             Stream s;
-            error = streams.TryGetValue(handle, out s) ? BASSError.BASS_OK : BASSError.BASS_ERROR_HANDLE;
+            lock (streams)
+                error = streams.TryGetValue(handle, out s) ? BASSError.BASS_OK : BASSError.BASS_ERROR_HANDLE;
             return s;
         }
 
