@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -33,8 +32,8 @@ namespace Lorvetro.Tests
 
         static byte[] SetKey(int track, int row, float value, Key.KeyType type)
         {
-            byte[] v = BitConverter.GetBytes(IPAddress.HostToNetworkOrder(BitConverter.ToInt32(BitConverter.GetBytes(value), 0)));
-            return Editor.Command(0, track, row).Concat(v).Concat(new[] { (byte)type }).ToArray();
+            int valueBits = BitConverter.ToInt32(BitConverter.GetBytes(value), 0);
+            return Editor.Command(0, track, row, valueBits).Concat(new[] { (byte)type }).ToArray();
         }
 
         [Fact]
