@@ -124,6 +124,10 @@ namespace Lorvetro
             // does not fit it.
             byte[] nameBytes = str2bytes( name, name.Length);
             
+            // Without the editor the track stays empty; the reconnect in update asks for it again.
+            if (sock == null || !sock.Connected)
+                return;
+
             NetworkStream pStream = this.sock.GetStream();
 
             pStream.WriteByte(cmd);
@@ -133,8 +137,8 @@ namespace Lorvetro
         }
 
         /* Description : A messy function because i didn't understand SlimDX hoodness.
-         * Effect: when called, clears the loaded tracks list on the client "Sync", and
-         *          requests new data based on a previously loaded track. */
+         * Effect: when called, clears the keys of each loaded track on the client "Sync", and
+         *          requests new data for it under its index in the list. */
         private void purge_and_rerequest()
         {
             string name;
@@ -146,7 +150,6 @@ namespace Lorvetro
                 idx = data.FindTrack(name);
 
                 t.keys.Clear();
-                data.Tracks.Remove(t);
 
                 request_track_data(name, idx);
             }
@@ -157,10 +160,10 @@ namespace Lorvetro
         /// </summary>
         private void sync_connect(string host = "localhost", UInt16 port = 1338)
         {
-            if( sock.Connected ) sock.Close();
+            if( sock != null && sock.Connected ) sock.Close();
             server_connect(host, port);
 
-            if (!sock.Connected)
+            if (sock == null || !sock.Connected)
                 return;
 
             purge_and_rerequest();
@@ -168,9 +171,12 @@ namespace Lorvetro
 
         public void update(int r)
         {
-            // Each frame first restores the link, because every read below assumes an open socket.
-            if (!sock.Connected)
+            // Each frame first restores the link, because every read below assumes an open socket;
+            // while the editor is away, the frame goes on without it.
+            if (sock == null || !sock.Connected)
                 sync_connect();
+            if (sock == null || !sock.Connected)
+                return;
 
             NetworkStream pStream = sock.GetStream();
 
@@ -232,8 +238,14 @@ namespace Lorvetro
                         byte cmd = SET_ROW;
                         int ntorow = IPAddress.HostToNetworkOrder(sendrow);
 
-                        pStream.WriteByte(cmd);
-                        pStream.Write(BitConverter.GetBytes(ntorow), 0, 4);
+                        try {
+                            pStream.WriteByte(cmd);
+                            pStream.Write(BitConverter.GetBytes(ntorow), 0, 4);
+                        } catch (System.IO.IOException) {
+                            // The editor has left; the failed write marks sock as not connected,
+                            // so the next update reconnects.
+                            return;
+                        }
 
                         row = sendrow;
                     }

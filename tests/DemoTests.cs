@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Lorvetro.Tests
 {
+    [Collection("Editor port 1338")]
     public class DemoTests
     {
         [Fact]

@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Lorvetro.Tests
 {
+    [Collection("Editor port 1338")]
     public class DeviceTests
     {
         static Device Connected(string sbase, Audio audio, out NetworkStream editor)
@@ -70,6 +71,29 @@ namespace Lorvetro.Tests
             Assert.Equal(0, saved.load_data(Device.sync_track_path(sbase, "cam")));
             Assert.Equal(cam.keys.Select(k => Tuple.Create(k.Row, k.Value, k.Type)),
                 saved.keys.Select(k => Tuple.Create(k.Row, k.Value, k.Type)));
+        }
+
+        [Fact]
+        public void TrackWaitsForTheEditorAndTheDemoOutlivesIt()
+        {
+            Device device = new Device("data/sync", new Audio("data/Vega.mp3"));
+            Track cam = device.sync_get_track("cam");      // never connected: an empty track
+            device.update(0);                               // nothing on port 1338
+
+            Editor e = new Editor(1338);
+            device.update(0);                               // connects and asks for the track
+            NetworkStream editor = e.Stream;
+            Assert.Equal(Editor.Command(2, 0, 3).Concat(Encoding.UTF8.GetBytes("cam")), Editor.Read(editor, 12));
+            Send(device, editor, SetKey(0, 10, 2.5f, Key.KeyType.KEY_STEP), new byte[] { 4, 0 });   // PAUSE 0 plays
+            Assert.Same(cam, device.sync_get_track("cam"));
+            Assert.Equal(2.5f, cam.sync_get_val(10));
+
+            editor.Close();                                 // the editor leaves while the music plays
+            for (int i = 0; i < 5; i++)
+            {
+                Thread.Sleep(100);
+                device.update(0);
+            }
         }
 
         [Fact]
