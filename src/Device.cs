@@ -119,10 +119,8 @@ namespace Lorvetro
 
             // Index and name length go out as big-endian int32, followed by the name bytes.
             byte[] idxBytes =  int2bytes( idx);             // "n = ntoh
-            byte[] len =       int2bytes( name.Length);     //  int nameLen"
-            // The buffer is sized by character count, so a name with multi-byte UTF-8 characters
-            // does not fit it.
-            byte[] nameBytes = str2bytes( name, name.Length);
+            byte[] len =       int2bytes( Encoding.UTF8.GetByteCount(name));     //  int nameLen"
+            byte[] nameBytes = str2bytes( name, Encoding.UTF8.GetByteCount(name));
             
             // Without the editor the track stays empty; the reconnect in update asks for it again.
             if (sock == null || !sock.Connected)
@@ -133,7 +131,7 @@ namespace Lorvetro
             pStream.WriteByte(cmd);
             pStream.Write(idxBytes,  0, 4);
             pStream.Write(len,       0, 4);
-            pStream.Write(nameBytes, 0, name.Length);
+            pStream.Write(nameBytes, 0, nameBytes.Length);
         }
 
         /* Description : A messy function because i didn't understand SlimDX hoodness.
