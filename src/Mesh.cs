@@ -208,8 +208,10 @@ namespace Lorvetro
         {
             for (int i = 0; i < numPnts; i++)
             {
-                // All four components are multiplied, W included, so a W of 1 becomes the factor.
-                cpu_pnts[i] *= scale;
+                // W is left as it is, or the perspective divide would undo the scale.
+                cpu_pnts[i].X *= scale;
+                cpu_pnts[i].Y *= scale;
+                cpu_pnts[i].Z *= scale;
             }
         }
 
