@@ -63,7 +63,7 @@ namespace Lorvetro
 
             ds.BufferCount = 2;
             ds.ModeDescription = new SlimDX.DXGI.ModeDescription( form.ClientSize.Width, form.ClientSize.Height,
-                                 new Rational(1, 60), SlimDX.DXGI.Format.R8G8B8A8_UNorm); // 8 bits per floating through RGBA
+                                 new Rational(60, 1), SlimDX.DXGI.Format.R8G8B8A8_UNorm); // 8 bits per floating through RGBA
             ds.IsWindowed = true;
             ds.OutputHandle = form.Handle;
             ds.SampleDescription = new SlimDX.DXGI.SampleDescription(1, 0);
