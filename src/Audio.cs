@@ -59,8 +59,11 @@ namespace Lorvetro
             // Stop the stream
             Bass.BASS_ChannelStop(this.stream);
 
-            // Release the pinned file data
+            // The stream reads the pinned file data, so the stream is freed first, then the data
+            // and the device.
+            Bass.BASS_StreamFree(this.stream);
             this._hGCFile.Free();
+            Bass.BASS_Free();
         }
 
         public void pause(bool b = true)

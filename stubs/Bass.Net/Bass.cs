@@ -184,6 +184,22 @@ namespace Un4seen.Bass
             return s == null ? -1 : (double)pos / s.BytesPerSecond;
         }
 
+        public static bool BASS_StreamFree(int handle)
+        {
+            lock (streams)
+                return streams.Remove(handle);
+        }
+
+        /// <summary>
+        /// Frees the output device, and with it every stream.
+        /// </summary>
+        public static bool BASS_Free()
+        {
+            lock (streams)
+                streams.Clear();
+            return true;
+        }
+
         public static BASSError BASS_ErrorGetCode()
         {
             return error;
