@@ -114,18 +114,18 @@ namespace Lorvetro
 
         private void request_track_data(string name, int idx)
         {
+            // Without the editor the track stays empty; the reconnect in update asks for it again.
+            if (sock == null || !sock.Connected)
+                return;
+
             byte   cmd = 2;                                 // command = GET_TRACK
             byte[] idxB = str2bytes(idx.ToString(), 4);
 
             // Index and name length go out as big-endian int32, followed by the name bytes.
             byte[] idxBytes =  int2bytes( idx);             // "n = ntoh
-            byte[] len =       int2bytes( Encoding.UTF8.GetByteCount(name));     //  int nameLen"
             byte[] nameBytes = str2bytes( name, Encoding.UTF8.GetByteCount(name));
+            byte[] len =       int2bytes( nameBytes.Length);     //  int nameLen"
             
-            // Without the editor the track stays empty; the reconnect in update asks for it again.
-            if (sock == null || !sock.Connected)
-                return;
-
             NetworkStream pStream = this.sock.GetStream();
 
             pStream.WriteByte(cmd);

@@ -206,13 +206,8 @@ namespace Lorvetro
 
         public void scale(float scale)
         {
-            for (int i = 0; i < numPnts; i++)
-            {
-                // W is left as it is, or the perspective divide would undo the scale.
-                cpu_pnts[i].X *= scale;
-                cpu_pnts[i].Y *= scale;
-                cpu_pnts[i].Z *= scale;
-            }
+            // The per-axis scale leaves W as it is, or the perspective divide would undo the scale.
+            this.scale(scale, scale, scale);
         }
 
         public void scale(float sx, float sy, float sz)
