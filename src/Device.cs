@@ -58,7 +58,7 @@ namespace Lorvetro
         public bool server_connect(string host, UInt16 nport)
         {
             try {
-                sock = new TcpClient(host, (int)nport);
+                sock = new TcpClient(host, nport);
             } catch {
                 Console.WriteLine("Ouch: Network connection failed!");
                 return false;
@@ -118,8 +118,7 @@ namespace Lorvetro
             if (sock == null || !sock.Connected)
                 return;
 
-            byte   cmd = 2;                                 // command = GET_TRACK
-            byte[] idxB = str2bytes(idx.ToString(), 4);
+            byte   cmd = GET_TRACK;
 
             // Index and name length go out as big-endian int32, followed by the name bytes.
             byte[] idxBytes =  int2bytes( idx);             // "n = ntoh
@@ -184,8 +183,7 @@ namespace Lorvetro
             // Drains all pending commands without blocking so the render loop keeps its pace.
             while (pStream.DataAvailable)
             {
-                byte cmd = 255;
-                cmd = (byte)pStream.ReadByte();
+                byte cmd = (byte)pStream.ReadByte();
 
                 switch (cmd)
                 {
