@@ -80,7 +80,7 @@ namespace Lorvetro
         {
             // Rows become seconds and then byte offsets, so seeking lands on a sample boundary for
             // this stream's format.
-            long bpos = Bass.BASS_ChannelSeconds2Bytes(stream, (double)row / row_rate);
+            long bpos = Bass.BASS_ChannelSeconds2Bytes(stream, row / row_rate);
             
             Bass.BASS_ChannelSetPosition(stream, bpos, BASSMode.BASS_POS_BYTES);
         }

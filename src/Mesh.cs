@@ -275,7 +275,7 @@ namespace Lorvetro
                 using (var uvStream = new SlimDX.DataStream(cpu_uv, true, false))
                 {
                     uv = new SlimDX.Direct3D11.Buffer(device, uvStream,
-                        new SlimDX.Direct3D11.BufferDescription(numPnts * 4 * 2,
+                        new SlimDX.Direct3D11.BufferDescription(numPnts * 2 * sizeof(float),
                         SlimDX.Direct3D11.ResourceUsage.Default, BindFlags.VertexBuffer,
                         SlimDX.Direct3D11.CpuAccessFlags.None,
                         SlimDX.Direct3D11.ResourceOptionFlags.None,
@@ -349,7 +349,6 @@ namespace Lorvetro
             {
                 constantStream.Write<ConstantBuffer>(uniforms);
                 constantStream.Position = 0;
-                int a = Marshal.SizeOf(typeof(ConstantBuffer));
                 constantBuffer = new SlimDX.Direct3D11.Buffer(device, constantStream, new SlimDX.Direct3D11.BufferDescription(Marshal.SizeOf(typeof(ConstantBuffer)),
                     SlimDX.Direct3D11.ResourceUsage.Default, SlimDX.Direct3D11.BindFlags.ConstantBuffer,
                     SlimDX.Direct3D11.CpuAccessFlags.None,

@@ -53,8 +53,8 @@ namespace Lorvetro
             t2d.OptionFlags = ResourceOptionFlags.None;
             t2d.Usage = ResourceUsage.Default;
             t2d.Format = this.format;
-            t2d.Width = (int)this.width;
-            t2d.Height = (int)this.height;
+            t2d.Width = this.width;
+            t2d.Height = this.height;
             t2d.SampleDescription = new SampleDescription(1, 0);
             // Render targets get a single mip level; file-loaded textures set 0 to build a full
             // chain.
